@@ -49,7 +49,7 @@ internal class CategoryInfo
 
 internal class LauncherForm : Form
 {
-    const string ServerBaseUrl = "https://launcher.example/";
+    readonly string ServerBaseUrl = Environment.GetEnvironmentVariable("LAUNCHER_SERVER_URL") ?? "https://launcher.example/";
     const string WebsiteUrl = "https://website.example/";
     const string GameExeRelative = "system\\Game.exe";
     const string GameArgs = "pKcfT0PcaX";

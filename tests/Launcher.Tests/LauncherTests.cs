@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Web.Script.Serialization;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Drives the launcher's own LauncherForm against the stand-in update server on loopback.
+public class LauncherTests : IDisposable
+{
+    readonly string dir = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Guid.NewGuid().ToString("N"));
+    readonly string served, client;
+    readonly HttpListener server;
+
+    public LauncherTests()
+    {
+        served = Path.Combine(dir, "served");
+        client = Path.Combine(dir, "client");
+        Directory.CreateDirectory(served);
+        Directory.CreateDirectory(client);
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        server = UpdateServer.Start(served, port);
+        Environment.SetEnvironmentVariable("LAUNCHER_SERVER_URL", "http://127.0.0.1:" + port + "/");
+    }
+
+    public void Dispose()
+    {
+        server.Close();
+        Directory.Delete(dir, true);
+    }
+
+    // Writes a file with a whole-second mtime: Mono keeps file times only to the microsecond.
+    static void Put(string root, string path, string text, int second = 0)
+    {
+        string full = Path.Combine(root, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full));
+        File.WriteAllText(full, text);
+        File.SetLastWriteTimeUtc(full, new DateTime(2026, 1, 1, 0, 0, second, DateTimeKind.Utc));
+    }
+
+    static Dictionary<string, object> Json(string path)
+    {
+        return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(File.ReadAllText(path));
+    }
+
+    static T Get<T>(LauncherForm form, string field)
+    {
+        return (T)typeof(LauncherForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+    }
+
+    // Opens the launcher on a client folder as the program does and waits for its update check.
+    static LauncherForm Open(string clientRoot)
+    {
+        var form = new LauncherForm();
+        typeof(LauncherForm).GetField("ClientRoot", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, clientRoot);
+        form.Show();
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (!Get<Panel>(form, "pnlActions").Visible && DateTime.UtcNow < deadline)
+        {
+            Application.DoEvents();
+            Thread.Sleep(5);
+        }
+        return form;
+    }
+
+    // Runs one update check; returns the status line and the log.
+    string Check(out string log, string clientRoot = null)
+    {
+        using (var form = Open(clientRoot ?? client))
+        {
+            log = Get<TextBox>(form, "txtLog").Text;
+            return Get<Label>(form, "lblStatus").Text;
+        }
+    }
+
+    [Fact]
+    public void FirstCheckDownloadsEveryPublishedFile()
+    {
+        var files = new[] { "data/maps/sea.txt", "data/readme.txt", "system/Game.cfg" };
+        foreach (var f in files) Put(served, f, "content of " + f);
+        UpdateServer.Publish(served);
+
+        string log;
+        Assert.Equal("Up to date - 3 file(s) updated.", Check(out log));
+        foreach (var f in files)
+            Assert.Equal(File.ReadAllBytes(Path.Combine(served, f)), File.ReadAllBytes(Path.Combine(client, f)));
+        var index = (Dictionary<string, object>)Json(Path.Combine(served, "manifest-index.json"))["categories"];
+        var cache = Json(Path.Combine(client, "manifest-cache.json"));
+        Assert.Equal(new[] { "data", "system" }, cache.Keys.OrderBy(k => k));
+        foreach (var kv in index)
+            Assert.Equal(((Dictionary<string, object>)kv.Value)["hash"], cache[kv.Key]);
+    }
+
+    [Fact]
+    public void StartGameRunsGameExeWithItsArgumentsInTheClientFolder()
+    {
+        Directory.CreateDirectory(Path.Combine(client, "system"));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Game.exe"), Path.Combine(client, "system", "Game.exe"));
+        UpdateServer.Publish(served);
+
+        var form = Open(client);
+        Get<Button>(form, "btnStart").PerformClick();
+        string started = Path.Combine(client, "game-started.txt");
+        for (int i = 0; i < 1000 && !(File.Exists(started) && new FileInfo(started).Length > 0); i++) Thread.Sleep(20);
+        Assert.Equal("Game started with arguments [pKcfT0PcaX] in " + client, File.ReadAllText(started).Trim());
+        Assert.True(form.IsDisposed);
+    }
+}
