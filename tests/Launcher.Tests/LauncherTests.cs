@@ -115,4 +115,100 @@ public class LauncherTests : IDisposable
         Assert.Equal("Game started with arguments [pKcfT0PcaX] in " + client, File.ReadAllText(started).Trim());
         Assert.True(form.IsDisposed);
     }
+
+    [Fact]
+    public void RecheckSkipsUnchangedCategoriesAndReverifiesChangedOnes()
+    {
+        Put(served, "data/a.txt", "aaaa", 1);
+        Put(served, "data/b.txt", "bbbb", 2);
+        Put(served, "system/c.txt", "cccc", 3);
+        UpdateServer.Publish(served);
+        string log;
+        Check(out log);
+
+        Assert.Equal("Already up to date.", Check(out log));
+        Assert.Contains("[data] unchanged (2 file(s)) - skipped.", log);
+        Assert.Contains("[system] unchanged (1 file(s)) - skipped.", log);
+
+        Put(served, "data/a.txt", "AAAA", 5);
+        Put(served, "data/b.txt", "bbbb", 6);
+        UpdateServer.Publish(served);
+        Assert.Equal("Up to date - 1 file(s) updated.", Check(out log));
+        Assert.Contains("Fetching: data/a.txt", log);
+        Assert.DoesNotContain("Fetching: data/b.txt", log);
+        Assert.Equal("AAAA", File.ReadAllText(Path.Combine(client, "data/a.txt")));
+        Assert.Equal(File.GetLastWriteTimeUtc(Path.Combine(served, "data/b.txt")), File.GetLastWriteTimeUtc(Path.Combine(client, "data/b.txt")));
+    }
+
+    [Fact]
+    public void ProtectedFilesAreLeftAloneOnceTheyExist()
+    {
+        foreach (var f in new[] { "cfg/keep.ini", "cfg/new.ini", "user/system.ini" }) Put(served, f, "server");
+        UpdateServer.Publish(served);
+        Put(client, "launcher-ignore.txt", "# own list\n\n  CFG\\Keep.ini \ncfg/new.ini\n");
+        Put(client, "cfg/keep.ini", "mine");
+        Put(client, "user/system.ini", "mine");
+
+        string log;
+        Check(out log);
+        Assert.Contains("1 protected file(s) left untouched.", log);
+        Assert.Equal("mine", File.ReadAllText(Path.Combine(client, "cfg/keep.ini")));
+        Assert.Equal("server", File.ReadAllText(Path.Combine(client, "cfg/new.ini")));
+        Assert.Equal("server", File.ReadAllText(Path.Combine(client, "user/system.ini")));
+
+        // A list with nothing on it falls back to the built-in one, which protects user/system.ini.
+        string other = Path.Combine(dir, "other");
+        Put(other, "launcher-ignore.txt", "# nothing\n");
+        Put(other, "user/system.ini", "mine");
+        Check(out log, other);
+        Assert.Contains("1 protected file(s) left untouched.", log);
+        Assert.Equal("mine", File.ReadAllText(Path.Combine(other, "user/system.ini")));
+    }
+
+    [Fact]
+    public void EntryOutsideTheClientFolderIsRefused()
+    {
+        Put(served, "data/a.txt", "aaaa");
+        Put(served, "outside.txt", "escaped");
+        UpdateServer.Publish(served);
+        string manifest = Path.Combine(served, "data.manifest.json");
+        File.WriteAllText(manifest, File.ReadAllText(manifest).Replace("\"files\":[",
+            "\"files\":[{\"path\":\"../outside.txt\",\"size\":7,\"mtime\":0,\"md5\":\"x\"},"));
+
+        string log;
+        Assert.Equal("Update finished with 1 failure(s) - game may still run fine.", Check(out log));
+        Assert.Contains("Skipping [data] entry outside the client folder: ../outside.txt", log);
+        Assert.False(File.Exists(Path.Combine(dir, "outside.txt")));
+        Assert.True(File.Exists(Path.Combine(client, "data/a.txt")));
+    }
+
+    [Fact]
+    public void UnreachableServerLeavesTheClientAsItIs()
+    {
+        server.Stop();
+        string log;
+        Assert.Equal("Update server unreachable - ready to play.", Check(out log));
+        Assert.Empty(Directory.GetFileSystemEntries(client));
+    }
+
+    [Fact]
+    public void FailedManifestOrDownloadKeepsItsCategoryOutOfTheCache()
+    {
+        Put(served, "data/a.txt", "aaaa");
+        Put(served, "data/gone.txt", "new");
+        Put(served, "system/c.txt", "cccc");
+        Put(served, "user/d.txt", "dddd");
+        UpdateServer.Publish(served);
+        File.Delete(Path.Combine(served, "data/gone.txt"));
+        File.Delete(Path.Combine(served, "system.manifest.json"));
+        Put(client, "data/gone.txt", "old copy");
+
+        string log;
+        Assert.Equal("Update finished with 2 failure(s) - game may still run fine.", Check(out log));
+        Assert.Contains("Could not fetch manifest for [system]", log);
+        Assert.Contains("FAILED: data/gone.txt", log);
+        Assert.Equal("old copy", File.ReadAllText(Path.Combine(client, "data/gone.txt")));
+        Assert.Equal("aaaa", File.ReadAllText(Path.Combine(client, "data/a.txt")));
+        Assert.Equal(new[] { "user" }, Json(Path.Combine(client, "manifest-cache.json")).Keys);
+    }
 }
