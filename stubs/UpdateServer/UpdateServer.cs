@@ -61,7 +61,7 @@ public static class UpdateServer
             while (listener.IsListening)
             {
                 HttpListenerContext ctx;
-                try { ctx = listener.GetContext(); } catch (HttpListenerException) { return; } catch (ObjectDisposedException) { return; }
+                try { ctx = listener.GetContext(); } catch { return; } // stopped
                 string file = Path.Combine(folder, Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath.TrimStart('/')));
                 if (File.Exists(file))
                 {
