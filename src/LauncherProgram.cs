@@ -186,25 +186,25 @@ internal class LauncherForm : Form
 
     void Log(string line)
     {
-        if (InvokeRequired) { Invoke(new Action<string>(Log), line); return; }
+        if (InvokeRequired) { try { Invoke(new Action<string>(Log), line); } catch (InvalidOperationException) { } return; }
         txtLog.AppendText(line + Environment.NewLine);
     }
 
     void SetStatus(string text)
     {
-        if (InvokeRequired) { Invoke(new Action<string>(SetStatus), text); return; }
+        if (InvokeRequired) { try { Invoke(new Action<string>(SetStatus), text); } catch (InvalidOperationException) { } return; }
         lblStatus.Text = text;
     }
 
     void SetProgress(int value)
     {
-        if (InvokeRequired) { Invoke(new Action<int>(SetProgress), value); return; }
+        if (InvokeRequired) { try { Invoke(new Action<int>(SetProgress), value); } catch (InvalidOperationException) { } return; }
         progressBar.Value = Math.Max(0, Math.Min(100, value));
     }
 
     void ShowActions(bool show)
     {
-        if (InvokeRequired) { Invoke(new Action<bool>(ShowActions), show); return; }
+        if (InvokeRequired) { try { Invoke(new Action<bool>(ShowActions), show); } catch (InvalidOperationException) { } return; }
         pnlActions.Visible = show;
     }
 
@@ -357,6 +357,7 @@ internal class LauncherForm : Form
             Parallel.ForEach(toDownload, po, entry =>
             {
                 string fullPath = ResolveClientPath(entry.path);
+                string tmpPath = null;
                 try
                 {
                     if (fullPath == null)
@@ -368,7 +369,7 @@ internal class LauncherForm : Form
                     if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                         Directory.CreateDirectory(dir);
 
-                    string tmpPath = fullPath + ".update_tmp_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                    tmpPath = fullPath + ".update_tmp_" + Guid.NewGuid().ToString("N").Substring(0, 8);
                     string url = ServerBaseUrl + Uri.EscapeUriString(entry.path);
 
                     using (var wc = new WebClient())
@@ -376,14 +377,18 @@ internal class LauncherForm : Form
                         wc.DownloadFile(url, tmpPath);
                     }
 
+                    if (new FileInfo(tmpPath).Length != entry.size || Md5Of(tmpPath) != entry.md5)
+                        throw new InvalidDataException("downloaded file does not match the manifest");
                     if (File.Exists(fullPath))
-                        File.Delete(fullPath);
-                    File.Move(tmpPath, fullPath);
+                        File.Replace(tmpPath, fullPath, null);
+                    else
+                        File.Move(tmpPath, fullPath);
                     File.SetLastWriteTimeUtc(fullPath, new DateTime(entry.mtime, DateTimeKind.Utc));
                     Interlocked.Increment(ref downloaded);
                 }
                 catch (Exception ex)
                 {
+                    if (tmpPath != null) try { File.Delete(tmpPath); } catch { }
                     Interlocked.Increment(ref failed);
                     lock (newCache) newCache.Remove(entryCategory[entry]);
                     Log("  FAILED: " + entry.path + " (" + ex.Message + ") - keeping existing copy if any.");

@@ -198,15 +198,21 @@ public class LauncherTests : IDisposable
         Put(served, "data/gone.txt", "new");
         Put(served, "system/c.txt", "cccc");
         Put(served, "user/d.txt", "dddd");
+        Put(served, "tools/e.txt", "eeee");
         UpdateServer.Publish(served);
+        Put(served, "tools/e.txt", "eee");
+        Put(client, "tools/e.txt", "old tool");
         File.Delete(Path.Combine(served, "data/gone.txt"));
         File.Delete(Path.Combine(served, "system.manifest.json"));
         Put(client, "data/gone.txt", "old copy");
 
         string log;
-        Assert.Equal("Update finished with 2 failure(s) - game may still run fine.", Check(out log));
+        Assert.Equal("Update finished with 3 failure(s) - game may still run fine.", Check(out log));
         Assert.Contains("Could not fetch manifest for [system]", log);
         Assert.Contains("FAILED: data/gone.txt", log);
+        Assert.Contains("FAILED: tools/e.txt (downloaded file does not match the manifest)", log);
+        Assert.Equal(new[] { Path.Combine(client, "tools", "e.txt") }, Directory.GetFiles(Path.Combine(client, "tools")));
+        Assert.Equal("old tool", File.ReadAllText(Path.Combine(client, "tools/e.txt")));
         Assert.Equal("old copy", File.ReadAllText(Path.Combine(client, "data/gone.txt")));
         Assert.Equal("aaaa", File.ReadAllText(Path.Combine(client, "data/a.txt")));
         Assert.Equal(new[] { "user" }, Json(Path.Combine(client, "manifest-cache.json")).Keys);
